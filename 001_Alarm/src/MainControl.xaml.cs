@@ -29,6 +29,7 @@ namespace Alarm
         {
             var status = _settingsManager.GetSetting("status");
             var time = _settingsManager.GetSetting("time");
+            _time = time;
             var timeFormat = _settingsManager.GetSetting("timeFormat");
             var ampm = _settingsManager.GetSetting("ampm");
             var comment = _settingsManager.GetSetting("comment");
@@ -184,16 +185,17 @@ namespace Alarm
                 _status = "off";
             }
             // Writes every setting back, not only the status, so the in-memory copies from Load
-            // must be filled first; _time is never assigned in this class and is saved as it is.
+            // must be filled first.
             SaveSettings();
         }
 
         private void AlarmTimerTick(object sender, EventArgs e)
         { 
             // Fires on every one-second tick for the whole alarm minute, so playback and stop
-            // logic below must tolerate repeated entry. The hour comparison ignores am/pm in
-            // 12-hour mode, so a 7:15 alarm matches at both 07:15 and 19:15.
-            if (_status == "on" && TimeDate.Time.Hour(_timeFormat) == AlarmHours && DateTime.Now.Minute == AlarmMinutes)
+            // logic below must tolerate repeated entry. In 12-hour mode am/pm must match too, so
+            // a 7:15 pm alarm rings at 19:15 only.
+            if (_status == "on" && TimeDate.Time.Hour(_timeFormat) == AlarmHours && DateTime.Now.Minute == AlarmMinutes
+                && (_timeFormat != "12" || TimeDate.Time.TimeAP() == _ampm))
             {
                 if (!_isAlarmStopped)
                 {
