@@ -55,7 +55,7 @@ namespace Update
 
         private void download()
         {
-            string url = @"";
+            string url = System.Configuration.ConfigurationManager.AppSettings["downloadUrl"];
 
             timer.Start();
 
@@ -125,7 +125,7 @@ namespace Update
 
         public string FormatBytes( long bytes )
         {
-            string[] Suffix = { "B", "KB", "MB", "GB" };
+            string[] Suffix = { "GB", "MB", "KB", "B" };
 
             long max = ( long ) Math.Pow( 1024, Suffix.Length - 1 );
             foreach ( string order in Suffix )
