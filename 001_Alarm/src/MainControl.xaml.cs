@@ -228,9 +228,10 @@ namespace Alarm
                         }
                     }
 
-                    // Restarts the tone from the beginning when it reaches its end, looping it
+                    // Restarts the tone from the beginning once its position has reached the
+                    // media's natural duration (not known until the media has opened), looping it
                     // until the minute passes or the tile is clicked.
-                    if (mediaPlayer.Position == mediaPlayer.Position.Duration())
+                    if (mediaPlayer.Position >= mediaPlayer.NaturalDuration)
                     {
                         mediaPlayer.Position = TimeSpan.Zero;
                         mediaPlayer.Play();
