@@ -119,9 +119,10 @@ namespace MetroSidebarTile
         private string AppDataFolder()
         {
             // CreateSubKey opens the key, creating it if absent; the folder comes from its
-            // "AppData" value.
+            // "AppData" value; the key is closed once that is read.
             Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders");
             string path = Key.GetValue("AppData").ToString() + @"\MetroSidebar\";
+            Key.Close();
             if (!System.IO.Directory.Exists(path))
             {
                 System.IO.Directory.CreateDirectory(path);
