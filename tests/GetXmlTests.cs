@@ -66,6 +66,39 @@ public class GetXmlTests
     }
 
     [Fact]
+    public void FeedConnectionIsClosedOnceRead()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        bool closedByClient = false;
+        // The answer asks for the connection to be closed; the client closes its end only when
+        // its reader is closed.
+        var server = new Thread(() =>
+        {
+            using (TcpClient client = listener.AcceptTcpClient())
+            {
+                NetworkStream stream = client.GetStream();
+                byte[] buffer = new byte[8192];
+                stream.Read(buffer, 0, buffer.Length);
+                byte[] body = Encoding.ASCII.GetBytes("<Items><Item label=\"Paint\"/></Items>");
+                byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                stream.Write(head, 0, head.Length);
+                stream.Write(body, 0, body.Length);
+                stream.ReadTimeout = 5000;
+                try { closedByClient = stream.Read(buffer, 0, buffer.Length) == 0; }
+                catch (IOException) { }
+            }
+        });
+        server.Start();
+
+        Assert.Contains("label=\"Paint\"", Weather.GeneralHelper.GetXml("http://127.0.0.1:" + port + "/feed"));
+        server.Join();
+        listener.Stop();
+        Assert.True(closedByClient);
+    }
+
+    [Fact]
     public void AddressWhereNothingListensGivesEmptyString()
     {
         Assert.Equal(string.Empty, Weather.GeneralHelper.GetXml("http://127.0.0.1:" + FreePort() + "/"));

@@ -28,9 +28,10 @@ namespace Alarm
             webClient.Headers["User-Agent"] =
                    "Mozilla/4.0 (Compatible; Windows NT 5.1; MSIE 8.0) (compatible; MSIE 8.0; Windows NT 5.1;)";
 
+            StreamReader restClientOpenRead = null;
             try
             {
-                var restClientOpenRead = new StreamReader(webClient.OpenRead(url));
+                restClientOpenRead = new StreamReader(webClient.OpenRead(url));
                 var firstLine = restClientOpenRead.ReadLine();
                 // If the first line declares an encoding, the resource is fetched a second time
                 // and read with that encoding; the first line is then dropped from the result,
@@ -53,6 +54,12 @@ namespace Alarm
             catch (Exception)
             {
                 return string.Empty;
+            }
+            finally
+            {
+                // Closing the reader closes the response stream and frees its connection.
+                if (restClientOpenRead != null) restClientOpenRead.Close();
+                webClient.Dispose();
             }
         }
     }

@@ -14,8 +14,9 @@ namespace Launcher {
                 client.Proxy = Proxy;
             }
             client.Headers["User-Agent"] = "Mozilla/4.0 (Compatible; Windows NT 5.1; MSIE 8.0) (compatible; MSIE 8.0; Windows NT 5.1;)";
+            System.IO.StreamReader reader = null;
             try {
-                System.IO.StreamReader reader = new System.IO.StreamReader(client.OpenRead(url));
+                reader = new System.IO.StreamReader(client.OpenRead(url));
                 string firstLine = reader.ReadLine();
                 if (firstLine.Contains("encoding")) {
                     // +10 skips the 8 letters of encoding plus =". Example: <?xml version="1.0"
@@ -33,6 +34,9 @@ namespace Launcher {
                 return result;
             } catch (System.Exception) {
                 return string.Empty;
+            } finally {
+                // Also closes the file or stream when reading fails, e.g. on an empty file.
+                if (reader != null) reader.Close();
             }
         }
     }

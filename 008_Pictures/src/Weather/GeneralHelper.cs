@@ -27,9 +27,10 @@ namespace Weather
                 c.Headers["User-Agent"] = "Mozilla/4.0 (Compatible; Windows NT 5.1; MSIE 8.0) (compatible; MSIE 8.0; Windows NT 5.1;)";
 
 
+                StreamReader r = null;
                 try
                 {
-                    StreamReader r = new StreamReader(c.OpenRead(url));
+                    r = new StreamReader(c.OpenRead(url));
                     string raw = r.ReadLine();
                     if (raw.Contains("encoding"))
                     {
@@ -49,6 +50,11 @@ namespace Weather
                 catch (Exception)
                 {
                     return string.Empty;
+                }
+                finally
+                {
+                    // Closing the reader closes the response stream and frees its connection.
+                    if (r != null) r.Close();
                 }
             }
         }

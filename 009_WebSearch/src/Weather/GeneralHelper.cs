@@ -28,7 +28,7 @@ namespace Weather
 
             wc.Headers["User-Agent"] = "Mozilla/4.0 (Compatible; Windows NT 5.1; MSIE 8.0) (compatible; MSIE 8.0; Windows NT 5.1;)";
 
-            StreamReader sr;
+            StreamReader sr = null;
             try
             {
                 sr = new StreamReader(wc.OpenRead(url));
@@ -56,6 +56,11 @@ namespace Weather
             catch (Exception)
             {
                 return (string.Empty);
+            }
+            finally
+            {
+                // Closing the reader closes the response stream and frees its connection.
+                if (sr != null) sr.Close();
             }
         }
     }
