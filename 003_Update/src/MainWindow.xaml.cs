@@ -114,6 +114,8 @@ namespace Update
             }
             catch
             {
+                if ( !_isSilent )
+                    MessageBox.Show( "The update could not be installed.", "Error" );
                 Close();
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Windows;
 using SharpCompress.Archives;
 using SharpCompress.Archives.SevenZip;
 using SharpCompress.Common;
@@ -13,7 +14,7 @@ namespace Update
         /// <summary>
         /// Unpacks the 7z archive into the folder, overwriting what is there, on a background
         /// thread; then starts the program and closes the window on the window's dispatcher. A
-        /// failure only closes the window.
+        /// failure is reported, unless silent, and closes the window.
         /// </summary>
         public void BeginUnpack(string file, string folder)
         {
@@ -33,7 +34,12 @@ namespace Update
                 }
                 catch
                 {
-                    window.Dispatcher.Invoke(new Action(() => window.Close()));
+                    window.Dispatcher.Invoke(new Action(() =>
+                    {
+                        if (!window._isSilent)
+                            MessageBox.Show("The update could not be installed.", "Error");
+                        window.Close();
+                    }));
                 }
             }) { IsBackground = true }.Start();
         }
