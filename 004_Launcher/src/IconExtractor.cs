@@ -8,6 +8,8 @@ namespace Launcher {
         private const int SHGFI_LARGEICON = 0;
         [System.Runtime.InteropServices.DllImport("Shell32.dll", EntryPoint = "SHGetFileInfo")]
         public static extern System.IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref Launcher.IconExtractor.SHFILEINFO psfi, int cbFileInfo, uint uFlags);
+        [System.Runtime.InteropServices.DllImport("User32.dll")]
+        public static extern bool DestroyIcon(System.IntPtr hIcon);
         public static System.Windows.Media.Imaging.BitmapImage GetIcon(string file) {
             SHFILEINFO fileInfo = new SHFILEINFO();
             // The return value is not checked. If the call fails, hIcon stays zero and
@@ -33,6 +35,11 @@ namespace Launcher {
             image.EndInit();
             image.StreamSource.Dispose();
             stream.Dispose();
+            // Icon.FromHandle does not own the handle that SHGetFileInfo returned, so it is
+            // destroyed here once the bitmap and icon made from it are disposed.
+            bitmap.Dispose();
+            icon.Dispose();
+            DestroyIcon(fileInfo.hIcon);
             System.GC.Collect();
             return image;
         }

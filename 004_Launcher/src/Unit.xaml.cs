@@ -18,7 +18,7 @@ namespace Launcher
 
         /// <summary>
         /// Starts _cmd through Process; shell execution, the .NET Framework default, also opens
-        /// documents and shell paths. Failures are ignored.
+        /// documents and shell paths. Failures are ignored, and the Process is disposed either way.
         /// </summary>
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
@@ -30,6 +30,7 @@ namespace Launcher
                 ps.Start();
             }
             catch { }
+            ps.Dispose();
         }
     }
 }
