@@ -291,6 +291,16 @@ namespace Launcher.Extensions
         {
             if (_isMouseDown)
             {
+                // A release that never reached the viewer, e.g. after capture was lost on a switch
+                // to another window, ends the drag at the next move with no button down.
+                if (e.LeftButton == MouseButtonState.Released && e.MiddleButton == MouseButtonState.Released &&
+                    e.RightButton == MouseButtonState.Released && e.XButton1 == MouseButtonState.Released &&
+                    e.XButton2 == MouseButtonState.Released)
+                {
+                    TouchRegion_PreviewMouseUp(sender, null);
+                    return;
+                }
+
                 Point mouseLocation = e.GetPosition(this);
                 Point mouseOffset = new Point(mouseLocation.X - _touchStartLocation.X, mouseLocation.Y - _touchStartLocation.Y);
 
