@@ -4,6 +4,8 @@ namespace Launcher {
         private string _background;
         private MetroSidebarTile.SettingsManager _settingsManager = new MetroSidebarTile.SettingsManager();
         private System.Xml.Linq.XDocument doc = new System.Xml.Linq.XDocument();
+        // Set once the data file has been read; until then OK leaves the file as it is.
+        private bool _isLoaded;
         public SettingsWindow() {
             InitializeComponent();
         }
@@ -22,7 +24,8 @@ namespace Launcher {
             System.Collections.Generic.List<MetroSidebarTile.SettingsManager.SettingData> settings = new System.Collections.Generic.List<MetroSidebarTile.SettingsManager.SettingData>();
             settings.Add(backgroundSetting);
             _settingsManager.SaveSettings(settings);
-            SaveUnits();
+            if (_isLoaded)
+                SaveUnits();
             ((MainControl)_settingsManager.mainControl).Refresh();
             Close();
         }
@@ -51,15 +54,15 @@ namespace Launcher {
             }
             ColorPicker_ctrl.DoSelectColor(_background);
             ColorPicker_ctrl.SelectionChanged(new System.Windows.RoutedEventHandler(RefreshMainColor));
-            ColorPicker_ctrl.DoSelectColor(savedBackground);
-            ColorPicker_ctrl.SelectionChanged(new System.Windows.RoutedEventHandler(RefreshMainColor));
             GetItems();
         }
         private void GetItems() {
             try {
-                // This path must match the one in SaveUnits. A missing file makes GetXml return an
-                // empty string, Parse throws, and doc stays empty, so the list stays empty.
+                // This path must match the one in SaveUnits. A missing or unreadable file makes
+                // GetXml return an empty string, Parse throws, and doc stays empty, so the list
+                // stays empty and _isLoaded false.
                 doc = System.Xml.Linq.XDocument.Parse(GeneralHelper.GetXml(string.Concat(new object[] { _settingsManager.SettingsFolder, "launcher\\", _settingsManager.ID, ".data" })));
+                _isLoaded = true;
             } catch {
             }
             // Every Item needs label, icon and cmd attributes. A missing one throws during the
