@@ -21,10 +21,16 @@ namespace Launcher
         public static string AppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
         /// <summary>
-        /// Alternation state for MesurateColor; it flips on every call, across loads and drops
-        /// alike.
+        /// Alternation state for MesurateColor; it flips on every call, and a drop first sets it
+        /// from the top row.
         /// </summary>
         bool isPair = false;        
+
+        /// <summary>
+        /// Set once the data file has been read, so that a drop never overwrites a file that could
+        /// not be read.
+        /// </summary>
+        bool isLoaded = false;
 
         public MainControl()
         {
@@ -72,21 +78,22 @@ namespace Launcher
 
                     @"<?xml version=""1.0"" encoding=""utf-8""?>" +
                     @"<Items>" +
-                    @"<Item label=""Computer"" icon=""" + _settingsManager.Path + @"icons\Computer.png"" cmd=""::{20d04fe0-3aea-1069-a2d8-08002b30309d}""/>" +
-                    @"<Item label=""Control Panel"" icon=""" + _settingsManager.Path + @"icons\ControlPanel.png"" cmd=""control.exe""/>" +
-                    @"<Item label=""Recycle Bin"" icon=""" + _settingsManager.Path + @"icons\Recycle Bin.png"" cmd=""::{645FF040-5081-101B-9F08-00AA002F954E}""/>" +
-                    @"<Item label=""Internet Explorer"" icon=""" + _settingsManager.Path + @"icons\Iexplore.png"" cmd=""iexplore""/>" +
-                    @"<Item label=""Notepad"" icon=""" + _settingsManager.Path + @"icons\Notepad.png"" cmd=""notepad""/>" +
-                    @"<Item label=""Calculator"" icon=""" + _settingsManager.Path + @"icons\Calc.png"" cmd=""calc.exe""/>" +
-                    @"<Item label=""Paint"" icon=""" + _settingsManager.Path + @"icons\Paint.png"" cmd=""mspaint.exe""/>" +
+                    @"<Item label=""Computer"" icon=""" + SecurityElement.Escape(_settingsManager.Path) + @"icons\Computer.png"" cmd=""::{20d04fe0-3aea-1069-a2d8-08002b30309d}""/>" +
+                    @"<Item label=""Control Panel"" icon=""" + SecurityElement.Escape(_settingsManager.Path) + @"icons\ControlPanel.png"" cmd=""control.exe""/>" +
+                    @"<Item label=""Recycle Bin"" icon=""" + SecurityElement.Escape(_settingsManager.Path) + @"icons\Recycle Bin.png"" cmd=""::{645FF040-5081-101B-9F08-00AA002F954E}""/>" +
+                    @"<Item label=""Internet Explorer"" icon=""" + SecurityElement.Escape(_settingsManager.Path) + @"icons\Iexplore.png"" cmd=""iexplore""/>" +
+                    @"<Item label=""Notepad"" icon=""" + SecurityElement.Escape(_settingsManager.Path) + @"icons\Notepad.png"" cmd=""notepad""/>" +
+                    @"<Item label=""Calculator"" icon=""" + SecurityElement.Escape(_settingsManager.Path) + @"icons\Calc.png"" cmd=""calc.exe""/>" +
+                    @"<Item label=""Paint"" icon=""" + SecurityElement.Escape(_settingsManager.Path) + @"icons\Paint.png"" cmd=""mspaint.exe""/>" +
                     @"</Items>";
 
                     File.WriteAllText(path, data);
                 }
 
                 // If reading or parsing throws, doc keeps its earlier content, which is empty on
-                // first use and yields no entries.
+                // first use and yields no entries, and isLoaded keeps its value.
                 doc = XDocument.Parse(GeneralHelper.GetXml(path));
+                isLoaded = true;
             }
             catch { }
 
@@ -151,12 +158,12 @@ namespace Launcher
 
         /// <summary>
         /// Only the first dropped file is added. It goes to the top, and the whole list is
-        /// rewritten at once.
+        /// rewritten at once. Nothing is added before the data file has been read.
         /// </summary>
         private void me_Drop(object sender, DragEventArgs e)
         {
             string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
-            if (files == null || files.Length == 0)
+            if (files == null || files.Length == 0 || !isLoaded)
                 return;
             string file = files[0]; 
 
@@ -183,6 +190,8 @@ namespace Launcher
             unitClass.cmd = file;
             unit._cmd = file;
 
+            // The new top row takes the other shade than the row it goes above.
+            isPair = UnitsContainer_stkpnl.Children.Count > 0 && ((SolidColorBrush)((Unit)UnitsContainer_stkpnl.Children[0]).MainContainer_grd.Background).Color.A == 0;
             MesurateColor(unit);
 
             unit.Tag = unitClass;
