@@ -36,13 +36,14 @@ namespace Pictures
 
         /// <summary>
         /// Rebuilds the picture list on a background thread. Tick is unsubscribed before
-        /// subscribing so repeated loads never attach the handler twice.
+        /// subscribing so repeated loads never attach the handler twice. The folder is scanned
+        /// into a list of its own, which then replaces _picList under its lock.
         /// </summary>
         public void Load()
         {
             new Thread(() =>
             {
-                _picList.Clear();
+                var picList = new List<string>();
                 timer.Tick -= TimerTick;
                 timer.Tick += TimerTick;
                 var i = _settingsManager.GetSetting("interval");
@@ -88,29 +89,47 @@ namespace Pictures
                     subs = true;
                 }
                 // Matching is by name ending, case-insensitive, so "JPG" and "png" both count, as
-                // does any name ending in those letters without a dot.
-                if (subs)
-                    foreach (
-                        var file in
-                            Directory.GetFiles(dirPath, "*.*", SearchOption.AllDirectories)
-                                .Where(
-                                    x =>
-                                        x.ToLower().EndsWith("jpg")
-                                        || x.ToLower().EndsWith("png")))
-                        _picList.Add(file);
-                else
-                    foreach (
-                        var file in
-                            Directory.GetFiles(dirPath, "*.*")
-                                .Where(
-                                    x =>
-                                        x.ToLower().EndsWith("jpg")
-                                        || x.ToLower().EndsWith("png")))
-                        _picList.Add(file);
+                // does any name ending in those letters without a dot. A folder that cannot be
+                // read, such as a subfolder without access, leaves the list empty.
+                try
+                {
+                    if (subs)
+                        foreach (
+                            var file in
+                                Directory.GetFiles(dirPath, "*.*", SearchOption.AllDirectories)
+                                    .Where(
+                                        x =>
+                                            x.ToLower().EndsWith("jpg")
+                                            || x.ToLower().EndsWith("png")))
+                            picList.Add(file);
+                    else
+                        foreach (
+                            var file in
+                                Directory.GetFiles(dirPath, "*.*")
+                                    .Where(
+                                        x =>
+                                            x.ToLower().EndsWith("jpg")
+                                            || x.ToLower().EndsWith("png")))
+                            picList.Add(file);
+                }
+                catch
+                {
+                }
+
+                // The new list starts at its first picture.
+                string first = null;
+                lock (_picList)
+                {
+                    _picList.Clear();
+                    _picList.AddRange(picList);
+                    index = 0;
+                    if (_picList.Count > 0)
+                        first = _picList[index];
+                }
 
                 // An empty folder leaves the tile black and each tick does nothing.
-                if (_picList.Count > 0)
-                    LoadPicture(_picList[index], Pic2);
+                if (first != null)
+                    LoadPicture(first, Pic2);
             }) {IsBackground = true}.Start();
         }
 
@@ -143,17 +162,25 @@ namespace Pictures
         /// </summary>
         public void SwitchPicture()
         {
-            if (index <= _picList.Count - 2)
-                index++;
-            else
-                index = 0;
+            lock (_picList)
+            {
+                if (index <= _picList.Count - 2)
+                    index++;
+                else
+                    index = 0;
+            }
 
             // Pic1 gets the new picture and slides in from 264 while Pic2 slides out;
             // AnimCompleted then copies Pic1 into Pic2 for the next round.
             new Thread(() =>
             {
-                if (_picList.Count <= 0) return;
-                LoadPicture(_picList[index], Pic1);
+                string picture;
+                lock (_picList)
+                {
+                    if (_picList.Count <= 0) return;
+                    picture = _picList[index];
+                }
+                LoadPicture(picture, Pic1);
                 Dispatcher.Invoke(new Action(() => { ((Storyboard) Resources["Anim"]).Begin(); }));
             }) {IsBackground = true}.Start();
         }
