@@ -85,7 +85,8 @@ namespace WebSearch
         }
 
         /// <summary>
-        /// Falls back to the bundled bkg.jpg when the chosen file is missing or fails to load.
+        /// Falls back to the bundled bkg.jpg when the chosen file is missing or fails to load,
+        /// including when it does not decode as an image.
         /// </summary>
         private void LoadLocal()
         {
@@ -94,7 +95,7 @@ namespace WebSearch
                 if (File.Exists(_file))
                 {
                     // The image is decoded at the tile width of 264 pixels to keep memory small.
-                    this.bkg_img.Source = LoadDecodedThumbnail(_file, 264);
+                    this.bkg_img.Source = LoadDecodedThumbnail(_file, 264) ?? LoadDecodedThumbnail(_settingsManager.Path + "bkg.jpg", 264);
                 }
                 else
                 {
@@ -124,7 +125,7 @@ namespace WebSearch
                 
                     if (File.Exists(_settingsManager.SettingsFolder + "Bing\\bkg.jpg"))
                     {
-                        this.bkg_img.Source = LoadDecodedThumbnail(_settingsManager.SettingsFolder + "Bing\\bkg.jpg", 264);
+                        this.bkg_img.Source = LoadDecodedThumbnail(_settingsManager.SettingsFolder + "Bing\\bkg.jpg", 264) ?? LoadDecodedThumbnail(_settingsManager.Path + "bkg.jpg", 264);
                     }
                     else
                     {
@@ -192,6 +193,7 @@ namespace WebSearch
         public bool GetBackground()
         {
             bool result = false;
+            System.Net.WebResponse webResponse = null;
             try
             {
                 if (!Directory.Exists(_settingsManager.SettingsFolder + "Bing\\"))
@@ -203,7 +205,7 @@ namespace WebSearch
                 string fileName = _settingsManager.SettingsFolder + "Bing\\bkg.jpg";
 
                 System.Net.HttpWebRequest webrequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(URL);
-                System.Net.WebResponse webResponse = webrequest.GetResponse();
+                webResponse = webrequest.GetResponse();
                 long size = webResponse.ContentLength;
                 
                 // check if file exist
@@ -236,8 +238,7 @@ namespace WebSearch
                             {
                                 writer.Write(receivedBytes);
 
-                                // The stream's position is at the end after the write. FromStream
-                                // depends on the stream's behaviour to read it from there.
+                                // IsValidImage reads the written file back from its start.
                                 if (IsValidImage(writer.BaseStream)) 
                                 {                                    
                                     result = true;
@@ -304,6 +305,13 @@ namespace WebSearch
             catch
             {
             }
+            finally
+            {
+                // The response is closed on every path, also when the cache is current or a read
+                // throws.
+                if (webResponse != null)
+                    webResponse.Close();
+            }
             return result;
         }
 
@@ -313,11 +321,13 @@ namespace WebSearch
             {
                 if (imageStream.Length > 0)
                 {
-                    System.Drawing.Image newImage = System.Drawing.Image.FromStream(imageStream);
-                    return newImage.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Jpeg)
-                        || newImage.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Bmp)
-                        || newImage.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Gif)
-                        || newImage.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Png);
+                    // Decoding starts at the stream's position, which a writer leaves at the end.
+                    imageStream.Position = 0;
+                    using (System.Drawing.Image newImage = System.Drawing.Image.FromStream(imageStream))
+                        return newImage.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Jpeg)
+                            || newImage.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Bmp)
+                            || newImage.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Gif)
+                            || newImage.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Png);
 
                 }
                 return false;
