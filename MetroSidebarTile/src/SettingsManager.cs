@@ -18,7 +18,7 @@ namespace MetroSidebarTile
                 {
                     // First tries the tile's UserControl, whose visual parent ContentPresenter
                     // carries the Tag.
-                    System.Windows.DependencyObject parent = (System.Windows.DependencyObject)(System.Windows.Controls.UserControl)value;
+                    System.Windows.DependencyObject parent = (System.Windows.Controls.UserControl)value;
                     parent = System.Windows.Media.VisualTreeHelper.GetParent(parent);
                     object[] data = (object[])((System.Windows.Controls.ContentPresenter)parent).Tag;
                     this.id = (int)data[0];
@@ -31,7 +31,7 @@ namespace MetroSidebarTile
                     // layout; if both fail, the old values stay.
                     try
                     {
-                        System.Windows.Window parent = (System.Windows.Window)(System.Windows.Window)value;
+                        System.Windows.Window parent = (System.Windows.Window)value;
                         object[] data = (object[])parent.Tag;
                         this.id = (int)data[0];
                         this.mainControl = data[1];

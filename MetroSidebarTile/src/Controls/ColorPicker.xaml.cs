@@ -35,7 +35,7 @@ namespace MetroSidebarTile.Controls
         {
             foreach (System.Windows.Controls.RadioButton color in this.Container_stkpnl.Children)
             {
-                if (color.IsChecked.GetValueOrDefault() && color.IsChecked.HasValue)
+                if (color.IsChecked == true)
                 {
                     return color.Background;
                 }
