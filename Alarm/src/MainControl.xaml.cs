@@ -339,8 +339,7 @@ namespace Alarm
             /// </summary>
             public static int Hour(string format)
             {
-                DateTime Time = new DateTime();
-                Time = DateTime.Now;
+                DateTime Time = DateTime.Now;
 
                 if (format == "12")
                 {

@@ -59,24 +59,23 @@ namespace Alarm
                 value = RingFile_txtbx.Text
             };
                   
-            var h = "";
-            h = HourContol_txtblck.Text;
-            string n;
-            string d;
+            var h = HourContol_txtblck.Text;
+            string timeFormat;
+            string ampm;
             // In 12-hour mode the stored hour is 24-hour except that 12 AM becomes 24, not 00; 12
             // PM stays 12 and 1 PM to 11 PM become 13 to 23.
             if (Format12_rdbtn.IsChecked == true)
             {
-                n = "12";
+                timeFormat = "12";
                 if (AM_rdbtn.IsChecked == true)
                 {
-                    d = "am";
+                    ampm = "am";
                     if (Convert.ToInt32(HourContol_txtblck.Text) == 12)
                         h = (Convert.ToInt32(HourContol_txtblck.Text) + 12). ToString("00");
                 }
                 else
                 {
-                    d = "pm";
+                    ampm = "pm";
                     if (Convert.ToInt32(HourContol_txtblck.Text) != 12)
                         h = (Convert.ToInt32(HourContol_txtblck.Text) + 12).ToString("00");
                     if (Convert.ToInt32(HourContol_txtblck.Text) == 12)
@@ -86,17 +85,17 @@ namespace Alarm
             else
             {
                 // In 24-hour mode the hour is stored as shown, and 12 counts as am.
-                n = "24";
+                timeFormat = "24";
                 if (Convert.ToInt32(HourContol_txtblck.Text) <= 12)
-                    d = "am";
+                    ampm = "am";
                 else
-                    d = "pm";
+                    ampm = "pm";
             }
 
             var nftrmt = new SettingsManager.SettingData
             {
                 keyword = "timeFormat",
-                value = n
+                value = timeFormat
             };
 
             var tim = new SettingsManager.SettingData
@@ -108,7 +107,7 @@ namespace Alarm
             var apm = new SettingsManager.SettingData
             {
                 keyword = "ampm",
-                value = d
+                value = ampm
             };
 
 
@@ -118,19 +117,19 @@ namespace Alarm
                 value = Comment_txtbx.Text
             };
 
-            String id;
+            String isDefaultTone;
             if (isDefault_ckbx.IsChecked == true)
             {
-                id = "1";
+                isDefaultTone = "1";
             }
             else
             {
-                id = "0";
+                isDefaultTone = "0";
             }
             var isd = new SettingsManager.SettingData
             {
                 keyword = "isDefaultTone",
-                value = id
+                value = isDefaultTone
             };
 
               
@@ -168,7 +167,7 @@ namespace Alarm
         /// The upper hour limit for the spinners, 12 or 24, kept in step with the format radio
         /// buttons.
         /// </summary>
-        int SettingsManagerTime_Format = 24;
+        int _timeFormat = 24;
 
         /// <summary>
         /// Missing keys leave the controls at their defaults; the default tone is assumed when
@@ -209,13 +208,13 @@ namespace Alarm
             if (!string.IsNullOrEmpty(ntfrmt) && ntfrmt == "12")
             {
                 Format12_rdbtn.IsChecked = true;
-                SettingsManagerTime_Format = 12;
+                _timeFormat = 12;
             }
             else
             {
                 Format24_rdbtn.IsChecked = true;
                 Format_stkpnl.IsEnabled = false;
-                SettingsManagerTime_Format = 24;
+                _timeFormat = 24;
             }
             String h = "";
             if (!string.IsNullOrEmpty(tim))
@@ -233,11 +232,11 @@ namespace Alarm
             HourContol_txtblck.Text = h;
             // Converts a stored 24-hour value for 12-hour display, e.g. 15 shows as 03 and 00
             // shows as 12.
-            if (Convert.ToInt32(h) > 12 && Convert.ToInt32(h) != 0 && SettingsManagerTime_Format == 12)
+            if (Convert.ToInt32(h) > 12 && Convert.ToInt32(h) != 0 && _timeFormat == 12)
             {
                 HourContol_txtblck.Text = (Convert.ToInt32(h) - 12).ToString("00");
             }
-            if (Convert.ToInt32(h) == 0 && SettingsManagerTime_Format != 24)
+            if (Convert.ToInt32(h) == 0 && _timeFormat != 24)
             {
                 HourContol_txtblck.Text = "12";
             }
@@ -318,13 +317,12 @@ namespace Alarm
         public void HUp()
         {
             int h = Convert.ToInt32(HourContol_txtblck.Text);
-            if (h >= SettingsManagerTime_Format)
+            if (h >= _timeFormat)
             {
                 HourContol_txtblck.Text = "01";
                 return;
             }
-            int hh;
-            hh = Convert.ToInt32(HourContol_txtblck.Text) + 1;
+            int hh = Convert.ToInt32(HourContol_txtblck.Text) + 1;
             if (hh != 24 )
             {
                 HourContol_txtblck.Text = hh.ToString("00");
@@ -341,7 +339,7 @@ namespace Alarm
         {
             int h = Convert.ToInt32(HourContol_txtblck.Text);
             int hh = Convert.ToInt32(HourContol_txtblck.Text) -  1;
-            if (SettingsManagerTime_Format == 24)
+            if (_timeFormat == 24)
             {
                 if (hh >= 0)
                 {
@@ -374,8 +372,7 @@ namespace Alarm
             int m = Convert.ToInt32(MinuteContol_txtblck.Text);
             if (m < 59)
             {
-                int mm;
-                mm = Convert.ToInt32(MinuteContol_txtblck.Text) + 1;
+                int mm = Convert.ToInt32(MinuteContol_txtblck.Text) + 1;
                 MinuteContol_txtblck.Text = mm.ToString("00");
                 return;
             }
@@ -443,7 +440,7 @@ namespace Alarm
             if (Format24_rdbtn.IsChecked == true)
             {
                 Format_stkpnl.IsEnabled = false;
-                SettingsManagerTime_Format = 24;
+                _timeFormat = 24;
 
                 if (Convert.ToInt32(HourContol_txtblck.Text) == 12 && AM_rdbtn.IsChecked == true)
                 {
@@ -468,7 +465,7 @@ namespace Alarm
             if (Format12_rdbtn.IsChecked == true)
             {
                 Format_stkpnl.IsEnabled = true;
-                SettingsManagerTime_Format = 12;
+                _timeFormat = 12;
                 if (Convert.ToInt32(HourContol_txtblck.Text) < 12)
                 {
                     AM_rdbtn.IsChecked = true;
