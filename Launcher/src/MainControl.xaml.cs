@@ -21,7 +21,7 @@ namespace Launcher
         public static string AppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
         /// <summary>
-        /// Alternation state for MesurateColor; it flips on every call, and a drop first sets it
+        /// Alternation state for SetRowColor; it flips on every call, and a drop first sets it
         /// from the top row.
         /// </summary>
         bool isPair = false;        
@@ -122,7 +122,7 @@ namespace Launcher
                 try
                 {
                     unitClass.icon = item.icon;
-                    MesurateIcon(unit, item.icon);
+                    SetIcon(unit, item.icon);
                 }
                 catch
                 {
@@ -136,7 +136,7 @@ namespace Launcher
                 unit._cmd = item.cmd; 
                 unitClass.cmd = item.cmd;
 
-                MesurateColor(unit);
+                SetRowColor(unit);
 
                 // SaveUnits reads the entry back from Tag, so every child must carry a UnitClass.
                 unit.Tag = unitClass;
@@ -176,7 +176,7 @@ namespace Launcher
             try
             {
                 unitClass.icon = file;
-                MesurateIcon(unit, file);
+                SetIcon(unit, file);
             }
             catch
             {
@@ -192,7 +192,7 @@ namespace Launcher
 
             // The new top row takes the other shade than the row it goes above.
             isPair = UnitsContainer_stkpnl.Children.Count > 0 && ((SolidColorBrush)((Unit)UnitsContainer_stkpnl.Children[0]).MainContainer_grd.Background).Color.A == 0;
-            MesurateColor(unit);
+            SetRowColor(unit);
 
             unit.Tag = unitClass;
             UnitsContainer_stkpnl.Children.Insert(0, unit);
@@ -204,7 +204,7 @@ namespace Launcher
         /// Image files, matched by extension in any case, are loaded directly and need an absolute
         /// path; other paths get their icon from IconExtractor.
         /// </summary>
-        public void MesurateIcon(Unit unit, string path)
+        public void SetIcon(Unit unit, string path)
         {
             if (path.ToLower().EndsWith(".png") || path.ToLower().EndsWith(".bmp") ||
                 path.ToLower().EndsWith(".jpg") || path.ToLower().EndsWith(".jpeg") ||
@@ -222,7 +222,7 @@ namespace Launcher
         /// Rows alternate between transparent and #14F9F9F9, which is near-white at alpha 0x14 =
         /// 20/255, about 8% opacity.
         /// </summary>
-        public void MesurateColor(Unit unit)
+        public void SetRowColor(Unit unit)
         {
             if (isPair)
             {

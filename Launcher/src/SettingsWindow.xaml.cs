@@ -61,7 +61,7 @@ namespace Launcher {
                 // This path must match the one in SaveUnits. A missing or unreadable file makes
                 // GetXml return an empty string, Parse throws, and doc stays empty, so the list
                 // stays empty and _isLoaded false.
-                doc = System.Xml.Linq.XDocument.Parse(GeneralHelper.GetXml(string.Concat(new object[] { _settingsManager.SettingsFolder, "launcher\\", _settingsManager.ID, ".data" })));
+                doc = System.Xml.Linq.XDocument.Parse(GeneralHelper.GetXml(_settingsManager.SettingsFolder + "launcher\\" + _settingsManager.ID + ".data"));
                 _isLoaded = true;
             } catch {
             }
@@ -174,7 +174,7 @@ namespace Launcher {
             xml += "</Items>";
             // WriteAllText does not create the launcher folder. Exceptions propagate to the OK
             // handler.
-            System.IO.File.WriteAllText(string.Concat(new object[] { _settingsManager.SettingsFolder, "launcher\\", _settingsManager.ID, ".data" }), xml);
+            System.IO.File.WriteAllText(_settingsManager.SettingsFolder + "launcher\\" + _settingsManager.ID + ".data", xml);
         }
         private void Target_txtbx_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e) {
             try {
