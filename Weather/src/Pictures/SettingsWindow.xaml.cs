@@ -283,7 +283,6 @@ namespace Pictures
            foreach (var id in locationIds)
                    locations.Add(new LocationData { City = id.locationName, Code = id.locationCode });
 
-           Action addLoacation = null;
            if (locations != null && locations.Count > 0)
            {
                foreach (var location in locations)
@@ -301,10 +300,10 @@ namespace Pictures
            }
            else
            {
-               SearchPopup.Dispatcher.Invoke(addLoacation ?? (addLoacation = new Action(() =>
+               SearchPopup.Dispatcher.Invoke(new Action(() =>
                {
                    SearchPopup.Visibility = Visibility.Hidden;
-               })));
+               }));
                searchDelayTimer.Stop();
            }
            LoaderProgress_txtblck.Dispatcher.Invoke(new Action(() =>
@@ -315,7 +314,6 @@ namespace Pictures
 
         private void ItemMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            int Index = SearchResultBox.Items.IndexOf(sender);
             Location_txtbx.Text = ((TextBlock)sender).Text;
             // The Tag holds the code bound from CodeText; it is saved as locationCode when OK is
             // pressed.

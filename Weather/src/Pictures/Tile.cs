@@ -20,8 +20,7 @@ namespace Pictures
         /// </summary>
         public int Height()
         {
-            int height = 120;
-            return height;
+            return 120;
         }
     }
 }
