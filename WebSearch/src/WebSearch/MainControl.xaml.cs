@@ -175,8 +175,8 @@ namespace WebSearch
         private void Search_txtbx_GotFocus(object sender, RoutedEventArgs e)
         {
             
-            Storyboard contract = (Storyboard)this.Resources["Extend"];
-            contract.Begin();
+            Storyboard extend = (Storyboard)this.Resources["Extend"];
+            extend.Begin();
         }
 
         private void Search_txtbx_LostFocus(object sender, RoutedEventArgs e)
@@ -435,16 +435,13 @@ namespace WebSearch
         public string GetBackgroundName()
         {
 
-            string result;
-
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             // The first image in the archive feed gives a site-relative URL, which GetBackground
             // prefixes with the host. An empty feed makes LoadXml throw, and the caller's catch
             // handles it.
             doc.LoadXml(GeneralHelper.GetXml("http://www.bing.com/HPImageArchive.aspx?format=xml&idx=0&n=1&mkt=en-US"));
-            result = doc.SelectSingleNode("/images/image/url").InnerXml;
-            return result;
+            return doc.SelectSingleNode("/images/image/url").InnerXml;
         }
         
         private void Search_txtbx_TextChanged(object sender, TextChangedEventArgs e)

@@ -46,7 +46,7 @@ namespace WebSearch
              // MainControl.Load reads these values again, so the save has to finish before Refresh
              // runs.
              _settingsManager.SaveSettings(settings);
-             ((MainControl)(object)_settingsManager.mainControl).Refresh();
+             ((MainControl)_settingsManager.mainControl).Refresh();
              this.Close();
          }
 
