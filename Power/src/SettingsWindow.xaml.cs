@@ -51,8 +51,7 @@ namespace Power
 
         public void LoadSettings()
         {
-            string backcolor;
-            backcolor = _settingsManager.GetSetting("background");
+            string backcolor = _settingsManager.GetSetting("background");
             if (!String.IsNullOrEmpty(backcolor))
                 _background = backcolor;
             else
