@@ -133,7 +133,7 @@ namespace Update
             foreach ( string order in Suffix )
             {
                 if ( bytes > max )
-                    return String.Format( "{0} {1}", ( decimal ) bytes / ( decimal ) max, order );
+                    return String.Format( "{0} {1}", ( decimal ) bytes / max, order );
                 max /= 1024;
             }
 
@@ -148,8 +148,7 @@ namespace Update
             {
                 Process process = processes[i];
 
-                bool _isEDRLO = process.ProcessName == "EDR Load Out";
-                if ( _isEDRLO )
+                if ( process.ProcessName == "EDR Load Out" )
                 {
                     try
                     {
